@@ -21,7 +21,7 @@ namespace System.Data.OracleClient
             DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
             builder.ConnectionString = connectionString;
             dataSource = builder["Data Source"] + ".sqlite";
-            userId = builder.ContainsKey("User ID") ? (string)builder["User ID"] : null;
+            userId = (string)builder["User ID"];
         }
 
         /// <summary>
@@ -35,16 +35,13 @@ namespace System.Data.OracleClient
                 throw new InvalidOperationException("Нет связи с базой данных " + dataSource);
             }
 
-            Connection = new SQLiteConnection("Data Source=" + dataSource + ";FailIfMissing=True");
+            Connection = new SQLiteConnection("Data Source=" + dataSource);
             Connection.Open();
-            if (userId != null)
+            using (SQLiteCommand cmd = new SQLiteCommand("ATTACH DATABASE @file AS @schema", Connection))
             {
-                using (SQLiteCommand cmd = new SQLiteCommand("ATTACH DATABASE @file AS @schema", Connection))
-                {
-                    cmd.Parameters.AddWithValue("@file", dataSource);
-                    cmd.Parameters.AddWithValue("@schema", userId);
-                    cmd.ExecuteNonQuery();
-                }
+                cmd.Parameters.AddWithValue("@file", dataSource);
+                cmd.Parameters.AddWithValue("@schema", userId);
+                cmd.ExecuteNonQuery();
             }
         }
 
@@ -71,11 +68,6 @@ namespace System.Data.OracleClient
 
         public OracleDataReader ExecuteReader()
         {
-            if (Connection == null || Connection.Connection == null)
-            {
-                throw new InvalidOperationException("Соединение не открыто");
-            }
-
             SQLiteCommand cmd = new SQLiteCommand(CommandText, Connection.Connection);
             return new OracleDataReader(cmd.ExecuteReader());
         }
