@@ -32,10 +32,10 @@ namespace ServSklad.Tests
         }
 
         /// <summary>
-        /// Starts the program as its command line does, clicks the named buttons in turn and
+        /// Starts the program with an argument, as its command line does, clicks the named buttons in turn and
         /// closes every message box; returns how many windows were shown, the main one included.
         /// </summary>
-        private static int Run(string[] args, params string[] buttons)
+        private static int Run(params string[] buttons)
         {
             int windows = 0;
             Exception error = null;
@@ -67,7 +67,7 @@ namespace ServSklad.Tests
                         main.Close();
                     };
                     clicker.Start();
-                    typeof(MainFrame).Assembly.GetType("ServSklad.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { args });
+                    typeof(MainFrame).Assembly.GetType("ServSklad.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new[] { "run" } });
                 }
                 catch (Exception ex)
                 {
@@ -106,7 +106,7 @@ namespace ServSklad.Tests
         {
             MakeStore();
 
-            Assert.Equal(2, Run(new[] { "run" }, "button1"));
+            Assert.Equal(2, Run("button1"));
 
             List<string> rows = Query(Stock);
             Assert.Equal("00000|||||", rows.Last());
@@ -121,7 +121,7 @@ namespace ServSklad.Tests
         {
             MakeStore();
 
-            Assert.Equal(2, Run(new[] { "run" }, "button2"));
+            Assert.Equal(2, Run("button2"));
 
             Assert.Equal(new[] { "1001|Молоко|10|2|6|55.5", "1002|Хлеб|0|8|15|30", "1003|Сахар|-2|19|3|80", "1006|Кофе|3|10|18.51|250" }, Query(Stock).OrderBy(r => r));
             Assert.Equal(new[] { "_barcode", "_mytab", "_wigruz" }, Query("select name from sqlite_master where type = 'index' order by name"));
@@ -133,7 +133,7 @@ namespace ServSklad.Tests
             byte[] previous = { 1, 2, 3, 4 };
             File.WriteAllBytes("base.sqlite", previous);
 
-            Assert.True(Run(new[] { "run" }, "button1", "button2") > 3);
+            Assert.True(Run("button1", "button2") > 3);
 
             Assert.Equal(previous, File.ReadAllBytes("base.sqlite"));
         }
