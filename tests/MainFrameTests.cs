@@ -99,6 +99,8 @@ namespace ServSklad.Tests
             return rows;
         }
 
+        private const string Indexes = "select name from sqlite_master where type = 'index' order by name";
+
         private const string Stock = "select article, name, quantity, storeloc, salerate, price from mytab order by _id";
 
         [Fact]
@@ -113,7 +115,7 @@ namespace ServSklad.Tests
             Assert.Equal(new[] { "1001|Молоко|10|2|6|55.5", "1006|Кофе|3|10|18.51|250" }, rows.Take(rows.Count - 1).OrderBy(r => r));
             Assert.Equal(new[] { "1001|4600000000011", "1001|4600000000028", "1002|4600000000035", "1006|4600000000042" }, Query("select article, barcode from barcodes order by barcode"));
             Assert.Equal(new[] { "0" }, Query("select count(*) from wigruz"));
-            Assert.Equal(new[] { "_barcode", "_mytab", "_wigruz" }, Query("select name from sqlite_master where type = 'index' order by name"));
+            Assert.Equal(new[] { "_barcode", "_mytab", "_wigruz" }, Query(Indexes));
         }
 
         [Fact]
@@ -124,7 +126,7 @@ namespace ServSklad.Tests
             Assert.Equal(2, Run("button2"));
 
             Assert.Equal(new[] { "1001|Молоко|10|2|6|55.5", "1002|Хлеб|0|8|15|30", "1003|Сахар|-2|19|3|80", "1006|Кофе|3|10|18.51|250" }, Query(Stock).OrderBy(r => r));
-            Assert.Equal(new[] { "_barcode", "_mytab", "_wigruz" }, Query("select name from sqlite_master where type = 'index' order by name"));
+            Assert.Equal(new[] { "_barcode", "_mytab", "_wigruz" }, Query(Indexes));
         }
 
         [Fact]
