@@ -6,6 +6,7 @@ using System.Data.OracleClient;
 using System.Data;
 using System.Data.Common;
 using System.Data.SQLite;
+using System.Configuration;
 
 namespace ServSklad
 {
@@ -29,7 +30,7 @@ namespace ServSklad
             try
             {
                 //Ora
-                using (OracleConnection con = new OracleConnection("Data Source=STORE_DB;Password=<password>;User ID=supermag"))
+                using (OracleConnection con = new OracleConnection(ConfigurationManager.ConnectionStrings["STORE_DB"].ConnectionString))
                 {
                     con.Open();
                     OracleDataAdapter dad = new OracleDataAdapter();
@@ -120,7 +121,7 @@ namespace ServSklad
             try
             {
                 //Ora (Чтение таблиц)
-                using (OracleConnection con = new OracleConnection("Data Source=STORE_DB;Password=<password>;User ID=supermag"))
+                using (OracleConnection con = new OracleConnection(ConfigurationManager.ConnectionStrings["STORE_DB"].ConnectionString))
                 {
                     con.Open();
                     OracleDataAdapter dad = new OracleDataAdapter();
@@ -318,7 +319,7 @@ namespace ServSklad
             try
             {
                 //Ora
-                using (OracleConnection con = new OracleConnection("Data Source=STORE_DB;Password=<password>;User ID=supermag"))
+                using (OracleConnection con = new OracleConnection(ConfigurationManager.ConnectionStrings["STORE_DB"].ConnectionString))
                 {
                     con.Open();
                     OracleDataAdapter dad = new OracleDataAdapter();
@@ -393,7 +394,7 @@ namespace ServSklad
             try
             {
                 //Ora (Чтение таблиц)
-                using (OracleConnection con = new OracleConnection("Data Source=STORE_DB;Password=<password>;User ID=supermag"))
+                using (OracleConnection con = new OracleConnection(ConfigurationManager.ConnectionStrings["STORE_DB"].ConnectionString))
                 {
                     con.Open();
                     OracleDataAdapter dad = new OracleDataAdapter();

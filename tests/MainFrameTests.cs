@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Data.SQLite;
 using System.Diagnostics;
 using System.Globalization;
@@ -127,6 +128,27 @@ namespace ServSklad.Tests
 
             Assert.Equal(new[] { "1001|Молоко|10|2|6|55.5", "1002|Хлеб|0|8|15|30", "1003|Сахар|-2|19|3|80", "1006|Кофе|3|10|18.51|250" }, Query(Stock).OrderBy(r => r));
             Assert.Equal(new[] { "_barcode", "_mytab", "_wigruz" }, Query(Indexes));
+        }
+
+        [Fact]
+        public void ExportReadsTheStoreThatTheSettingsName()
+        {
+            ConnectionStringSettings store = ConfigurationManager.ConnectionStrings["STORE_DB"];
+            string setting = store.ConnectionString;
+            MakeStore();
+            File.Move("STORE_DB.sqlite", "SHOP.sqlite");
+            try
+            {
+                store.ConnectionString = setting.Replace("Data Source=STORE_DB;", "Data Source=SHOP;");
+
+                Assert.Equal(2, Run("button2"));
+            }
+            finally
+            {
+                store.ConnectionString = setting;
+            }
+
+            Assert.Equal(4, Query(Stock).Count);
         }
 
         [Fact]
