@@ -288,8 +288,7 @@ namespace ServSklad
                         // Appends a row whose article is '00000' and all other columns are NULL
                         // after the real data; it is written only by this in-stock export, not by
                         // DBAssign2, so a reader of mytab sees one extra row here.
-                        cmd.CommandText = @"INSERT INTO mytab (article) values ('00000');"
-                                        ;
+                        cmd.CommandText = @"INSERT INTO mytab (article) values ('00000');";
 
                         cmd.CommandType = CommandType.Text;
                         cmd.ExecuteNonQuery();
